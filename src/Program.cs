@@ -257,6 +257,8 @@ namespace Ixderen.WordTank
                 {
                     progress.words = new Dictionary<string, WordProgress>(StringComparer.OrdinalIgnoreCase);
                 }
+                // The serializer swaps in a case-sensitive dictionary, so the records are copied back.
+                progress.words = new Dictionary<string, WordProgress>(progress.words, StringComparer.OrdinalIgnoreCase);
                 return progress;
             }
             catch { return new PlayerProgress(); }
