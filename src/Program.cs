@@ -2,9 +2,7 @@ using System;
 using System.Windows.Forms;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Drawing.Drawing2D;
 using System.IO;
-using System.Speech.Synthesis;
 using System.Text;
 using System.Web.Script.Serialization;
 

@@ -1,13 +1,3 @@
-using System.Drawing.Drawing2D;
-using System.Drawing.Imaging;
-using System.Drawing.Text;
-using System.Media;
-using System.Speech.Recognition;
-using System.Speech.Synthesis;
-using System.Web.Script.Serialization;
-using System.Windows.Forms;
-using Microsoft.Win32;
-
 namespace Ixderen.WordTank
 {
     /// <summary>
