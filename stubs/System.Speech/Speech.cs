@@ -20,11 +20,3 @@ namespace System.Speech.Synthesis
         }
     }
 }
-
-namespace System.Speech.Recognition
-{
-    // ScreenMode.cs imports this namespace, so it needs one type to exist.
-    public class Grammar
-    {
-    }
-}
